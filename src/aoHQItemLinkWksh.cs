@@ -58,9 +58,9 @@ namespace MELDADEX.Fashion.BO
             }
             else
             {
-                // An existing HQ row has its department and category rewritten through the link
-                // cache before it is returned.
-                StoreLinkCache sqlHelper = new StoreLinkCache(scope, false);
+                // An existing HQ row has its department and category rewritten to local IDs through the
+                // store database's links before it is returned.
+                StoreLinkCache sqlHelper = new StoreLinkCache(DefaultScope, false);
                 wkshItem.DepartmentID = sqlHelper.GetLinkedId("Department", wkshItem.DepartmentID);
                 wkshItem.CategoryID = sqlHelper.GetLinkedId("Category", wkshItem.CategoryID);
             }
