@@ -49,11 +49,8 @@ namespace MELDADEX.APP.DB
 
         public SqlDatabase(string connection, string name)
         {
-            Name = name;
             _connection = ToNpgsql(connection);
         }
-
-        public string Name { get; private set; }
 
         /// <summary>Commits each command on its own.</summary>
         public SqlDatabaseScope DefaultScope { get { return new SqlDatabaseScope(_connection, true); } }
