@@ -81,10 +81,18 @@ namespace MELDADEX.APP.BO
         }
 
         public IBusinessContext Context { get; private set; }
+    }
 
-        internal TAo CreateAction<TAo>()
+    /// <summary>A business object that reaches its action object, created with the context on first use.</summary>
+    public abstract class boBase<TAo> : bcoBase where TAo : aoBase
+    {
+        private TAo _ao;
+
+        protected boBase(IBusinessContext ctx) : base(ctx) { }
+
+        internal TAo Action
         {
-            return (TAo)Activator.CreateInstance(typeof(TAo), (ISessionContext)Context);
+            get { return _ao ?? (_ao = (TAo)Activator.CreateInstance(typeof(TAo), (ISessionContext)Context)); }
         }
     }
 
@@ -230,16 +238,13 @@ namespace MELDADEX.APP.BO
     }
 
     /// <summary>A worksheet of rows that an asynchronous ao computes and saves.</summary>
-    public abstract class boBaseWorksheet<TBor, TDor, TAo> : bcoBase, IEnumerable<TBor>
+    public abstract class boBaseWorksheet<TBor, TDor, TAo> : boBase<TAo>, IEnumerable<TBor>
         where TBor : borBase<TDor> where TDor : class where TAo : aoBase
     {
         protected readonly boProxy<TBor, TDor> _proxy = new boProxy<TBor, TDor>();
         private readonly boList<TBor, TDor> _list = new boList<TBor, TDor>();
-        private TAo _ao;
 
         protected boBaseWorksheet(IBusinessContext ctx) : base(ctx) { }
-
-        private TAo Action { get { return _ao ?? (_ao = CreateAction<TAo>()); } }
 
         public BindingList<TBor> List { get { return _list; } }
 
@@ -262,16 +267,13 @@ namespace MELDADEX.APP.BO
     }
 
     /// <summary>An editable list of rows that its ao selects, updates and deletes.</summary>
-    public abstract class boListEdit<TBor, TDor, TAo> : bcoBase
+    public abstract class boListEdit<TBor, TDor, TAo> : boBase<TAo>
         where TBor : borBase<TDor> where TDor : class where TAo : aoBase
     {
         private readonly BindingList<TBor> _list = new BindingList<TBor>();
         private rrTable _table;
-        private TAo _ao;
 
         protected boListEdit(IBusinessContext ctx) : base(ctx) { }
-
-        private TAo Action { get { return _ao ?? (_ao = CreateAction<TAo>()); } }
 
         protected abstract rrTable GetTable();
 
@@ -320,14 +322,10 @@ namespace MELDADEX.APP.BO
     }
 
     /// <summary>One record that its ao gets and posts.</summary>
-    public abstract class boBaseRecord<TBoa, TDor, TAo> : bcoBase
+    public abstract class boBaseRecord<TBoa, TDor, TAo> : boBase<TAo>
         where TBoa : borBase<TDor> where TDor : class where TAo : aoBase
     {
-        private TAo _ao;
-
         protected boBaseRecord(IBusinessContext ctx) : base(ctx) { }
-
-        private TAo Action { get { return _ao ?? (_ao = CreateAction<TAo>()); } }
 
         protected object GetRecord(string key, string param) { return ((IActionGet)Action).Get(key, param); }
 
