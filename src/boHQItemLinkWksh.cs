@@ -27,7 +27,7 @@ namespace MELDADEX.Fashion.BO
             : base(ctx)
         {
             CH = new ContextHelper(Context);
-            LookupIndex = new Dictionary<string, int>();
+            LookupIndex = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
             ObjectCache = new Dictionary<int, object>();
         }
 

@@ -321,7 +321,7 @@ namespace MELDADEX.Fashion.BO
 
                 // The longest token marker shall be applied.
                 // e.g. if there are "E" and "ED" markers, "ED" shall be selected.
-                foreach(rrMaskTokenBase token in rmask)
+                foreach(rrMaskTokenBase token in rmask ?? new rrMaskTokenBase[0])
                     if(next.StartsWith(token.Mask))
                         if(found == null)
                             found = token;

@@ -73,10 +73,11 @@ namespace MELDADEX.Fashion.BO
                 if (_itemLink.IsDuplicateItemLookupCode(value) && value.ToLower() != _item.ItemLookupCode.ToLower())
                     throw new ValidationException(ResT.ValueDuplicate(rhItem.Field.ItemLookupCode));
 
-                // Clearing the code first makes the next assignment run in full even when the new
-                // value equals the current head-office code, so the link is re-evaluated and the
-                // index entry is refreshed.
-                this.HQItemLookupCode = null;
+                // Clearing the code first makes the next assignment run in full when the new value
+                // equals the current head-office code, so the link is re-evaluated and the index
+                // entry is refreshed. Any other value is checked before the link changes.
+                if (value == this.HQItemLookupCode)
+                    this.HQItemLookupCode = null;
                 this.HQItemLookupCode = value;
                 this.REC.ItemLookupCode = value;
             }
@@ -187,10 +188,11 @@ namespace MELDADEX.Fashion.BO
                 {
                     case HQItemLinkAction.Linked:
                         // Setting null and then the store code forces a new lookup, even if the
-                        // head-office code already matches.
-                        HQItemLookupCode = null;
+                        // head-office code already matches. The lookup sets the action.
+                        if (HQItemLookupCode == this.REC.ItemLookupCode)
+                            HQItemLookupCode = null;
                         HQItemLookupCode = this.REC.ItemLookupCode;
-                        break;
+                        return;
 
                     case HQItemLinkAction.NewFromHQ:
                         this._HQItem = null;

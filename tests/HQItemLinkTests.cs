@@ -203,6 +203,7 @@ namespace MELDADEX.Fashion.Tests
                 new object[] { row.Action, row.HQID, row.HQDepartmentID });
 
             Assert.Throws<ValidationException>(() => row.HQItemLookupCode = "OTHER");
+            Assert.Throws<ValidationException>(() => Row(bo, "OTHER").HQItemLookupCode = "HQPARENT");
             Assert.Throws<ValidationException>(() => row.HQItemLookupCode = "HQCLASS");
 
             row.HQItemLookupCode = "";
@@ -214,7 +215,13 @@ namespace MELDADEX.Fashion.Tests
 
             Assert.Throws<ValidationException>(() => row.ItemLookupCode = "OTHER");
             row.ItemLookupCode = "PARENT2";
+            Assert.Throws<ValidationException>(() => row.ItemLookupCode = "HQCLASS");
             Assert.Equal(new object[] { "PARENT2", HQItemLinkAction.NewFromHQ }, new object[] { row.HQItemLookupCode, row.Action });
+
+            // Linking takes the action of the lookup: HQ has no OTHER, so it is added.
+            var other = Row(bo, "OTHER");
+            other.Action = HQItemLinkAction.Linked;
+            Assert.Equal(new object[] { HQItemLinkAction.NewFromHQ, 0 }, new object[] { other.Action, other.HQID });
         }
 
         [Fact]
