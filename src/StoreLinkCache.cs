@@ -5,7 +5,7 @@ using MELDADEX.Fashion.DB;
 
 /// <summary>
 /// Optimized implementation of doHQItemLink.GetHQIDfromStore or doHQItemLink.GetStoreIDfromHQ.
-/// Allows tool to execrise the mapping rules but avoid database queries.
+/// Allows tool to exercise the mapping rules but avoid database queries.
 /// </summary>
 internal class StoreLinkCache
 {
@@ -18,13 +18,13 @@ internal class StoreLinkCache
     private SqlDatabaseScope scope;
     private bool fromStore;
 
-    public StoreLinkCache(SqlDatabaseScope ctx, bool flag)
+    public StoreLinkCache(SqlDatabaseScope scope, bool fromStore)
     {
         links = new Dictionary<string, Dictionary<int, int>>();
         loadedCodes = new Dictionary<string, object>();
 
-        scope = ctx;
-        fromStore = flag;
+        this.scope = scope;
+        this.fromStore = fromStore;
     }
 
     /// <summary>

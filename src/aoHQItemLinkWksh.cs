@@ -33,36 +33,36 @@ namespace MELDADEX.Fashion.BO
             // class. A non-numeric mode makes Convert.ToInt32 throw. Text after a second colon is
             // dropped, so "0:AB:C" looks up "AB".
             if (string.IsNullOrEmpty(key)) { return null; }
-            string[] key_arr = key.Split(':');
-            if (key_arr == null || key_arr.Length < 2) { return null; }
+            string[] keyParts = key.Split(':');
+            if (keyParts == null || keyParts.Length < 2) { return null; }
             SqlDatabaseScope scope = new SqlDatabase(param, "HQ").DefaultScope;
             doHQItemLink obj = DataAccess<doHQItemLink>();
             dorItemHQLink wkshItem = null;
-            if (Convert.ToInt32(key_arr[0]) == 0)
+            if (Convert.ToInt32(keyParts[0]) == 0)
             {
-                wkshItem = obj.GetItem(scope, key_arr[1]);
+                wkshItem = obj.GetItem(scope, keyParts[1]);
             }
             else
             {
-                wkshItem = obj.GetClass(scope, key_arr[1]);
+                wkshItem = obj.GetClass(scope, keyParts[1]);
             }
             // If HQ has no row, a stub carrying only the lookup code is returned when the code is
             // free in HQ. Otherwise null is returned, the same as for a malformed key.
             if (wkshItem == null)
             {
-                if (obj.TestUniqueCode(scope, key_arr[1]))
+                if (obj.TestUniqueCode(scope, keyParts[1]))
                 {
                     wkshItem = new dorItemHQLink();
-                    wkshItem.ItemLookupCode = key_arr[1];
+                    wkshItem.ItemLookupCode = keyParts[1];
                 }
             }
             else
             {
                 // An existing HQ row has its department and category rewritten to local IDs through the
                 // store database's links before it is returned.
-                StoreLinkCache sqlHelper = new StoreLinkCache(DefaultScope, false);
-                wkshItem.DepartmentID = sqlHelper.GetLinkedId("Department", wkshItem.DepartmentID);
-                wkshItem.CategoryID = sqlHelper.GetLinkedId("Category", wkshItem.CategoryID);
+                StoreLinkCache linkCache = new StoreLinkCache(DefaultScope, false);
+                wkshItem.DepartmentID = linkCache.GetLinkedId("Department", wkshItem.DepartmentID);
+                wkshItem.CategoryID = linkCache.GetLinkedId("Category", wkshItem.CategoryID);
             }
             return wkshItem;
         }
@@ -135,20 +135,20 @@ namespace MELDADEX.Fashion.BO
             dorItemHQLink[] items = doHQItemLink.SelectItem(scope1, query);
             if (items == null) { return null; }
 
-            StoreLinkCache sqlHelper1 = new StoreLinkCache(scope1, false);
-            sqlHelper1.PreloadLinks("Department");
-            sqlHelper1.PreloadLinks("Category");
+            StoreLinkCache linkCache = new StoreLinkCache(scope1, false);
+            linkCache.PreloadLinks("Department");
+            linkCache.PreloadLinks("Category");
             doHQItemLink objHQ = DataAccess<doHQItemLink>();
             doItem objItem = DataAccess<doItem>();
             List<doaHQItemLink> retValue = new List<doaHQItemLink>();
             doaHQItemLink worksheetObject, parentItem;
-            dorItemHQLink workingItem;
+            dorItemHQLink hqRecord;
             dorItemHQLink currentItem;
             dorItemBase baseItem;
             //handles case that the same item exists on both worksheet and merchandise table
             //and the duplicate row has unique lookup code in HQ server
-            Dictionary<string, int> workingHQItems = new Dictionary<string, int>();
-            Dictionary<int, doaHQItemLink> workingItems = new Dictionary<int, doaHQItemLink>();
+            Dictionary<string, int> claimedCodes = new Dictionary<string, int>();
+            Dictionary<int, doaHQItemLink> rowsById = new Dictionary<int, doaHQItemLink>();
 
             //work on worksheet items
             int progress = 0;
@@ -169,7 +169,7 @@ namespace MELDADEX.Fashion.BO
 
                 currentItem = items[i];
                 //search if item lookup code exists in current item table
-                workingItem = objHQ.GetItem(scope2, currentItem.ItemLookupCode);
+                hqRecord = objHQ.GetItem(scope2, currentItem.ItemLookupCode);
                 dorHQItemLink hqItem = new dorHQItemLink();
                 hqItem.ID = currentItem.ID;
                 hqItem.ItemLookupCode = currentItem.ItemLookupCode;
@@ -184,10 +184,10 @@ namespace MELDADEX.Fashion.BO
                     hqItem.Rank = 1;
                 }
 
-                if (workingItem == null)
+                if (hqRecord == null)
                 {
                     //if item is not working with same HQ id and unique code
-                    if (!workingHQItems.ContainsKey(currentItem.ItemLookupCode) &&
+                    if (!claimedCodes.ContainsKey(currentItem.ItemLookupCode) &&
                         objHQ.TestUniqueCode(scope2, currentItem.ItemLookupCode))
                     {
                         //add HQ item
@@ -202,38 +202,38 @@ namespace MELDADEX.Fashion.BO
                 {
                     // The HQ row's department and category are rewritten through the link cache so
                     // they can be compared with the local row.
-                    workingItem.DepartmentID = sqlHelper1.GetLinkedId("Department", workingItem.DepartmentID);
+                    hqRecord.DepartmentID = linkCache.GetLinkedId("Department", hqRecord.DepartmentID);
                     //resolve conflict
-                    workingItem.CategoryID = sqlHelper1.GetLinkedId("Category", workingItem.CategoryID);
+                    hqRecord.CategoryID = linkCache.GetLinkedId("Category", hqRecord.CategoryID);
                     //update HQ item
                     hqItem.Action = HQItemLinkAction.Link;
-                    hqItem.HQID = workingItem.ID;
+                    hqItem.HQID = hqRecord.ID;
                 }
 
                 worksheetObject = new doaHQItemLink(hqItem);
                 worksheetObject.Item = currentItem;
-                worksheetObject.ItemHQ = workingItem;
+                worksheetObject.ItemHQ = hqRecord;
                 retValue.Add(worksheetObject);
                 // Keyed by local ID; if an ID appears twice, the later row wins the parent lookups
                 // below.
-                workingItems[hqItem.ID] = worksheetObject;
+                rowsById[hqItem.ID] = worksheetObject;
 
                 // Rows with a blank HQ code are never recorded, so they cannot block later rows.
                 // Link rows are recorded too.
                 if (!string.IsNullOrEmpty(hqItem.HQItemLookupCode))
                 {
-                    workingHQItems[hqItem.HQItemLookupCode] = hqItem.ID;
+                    claimedCodes[hqItem.HQItemLookupCode] = hqItem.ID;
                 }
             }
 
-            // Second pass: it runs only after every row is in workingItems, so a parent can be
+            // Second pass: it runs only after every row is in rowsById, so a parent can be
             // found whether it sits before or after its child. A parent's Action is read as it
             // stands when the child is visited.
             foreach (doaHQItemLink workingObj in retValue)
             {
                 if (workingObj.Item.ParentItem != 0)
                 {
-                    workingItems.TryGetValue(workingObj.Item.ParentItem, out parentItem);
+                    rowsById.TryGetValue(workingObj.Item.ParentItem, out parentItem);
                     if (parentItem == null)
                     {
                         baseItem = objItem.GetBase(scope1, workingObj.Item.ParentItem, ItemUpdateMode);
@@ -243,7 +243,7 @@ namespace MELDADEX.Fashion.BO
                         if (baseItem != null && baseItem.HQID == 0)
                         {
                             //component, UNLK
-                            workingObj.REC.SetParam(2);
+                            workingObj.REC.SetParam((int)dorHQItemLink.Param.ParentItem);
                             workingObj.REC.Action = HQItemLinkAction.Ignore;
                             workingObj.REC.HQItemLookupCode = string.Empty;
                         }
@@ -251,22 +251,22 @@ namespace MELDADEX.Fashion.BO
                     else if (parentItem.REC.Action == HQItemLinkAction.Ignore)
                     {
                         //component, UNLK
-                        workingObj.REC.SetParam(2);
+                        workingObj.REC.SetParam((int)dorHQItemLink.Param.ParentItem);
                         workingObj.REC.Action = HQItemLinkAction.Ignore;
                     }
                 }
-                // This check runs after the parent check, so a row whose parent and tag-along item
-                // are both unlinked ends with param 3, not 2.
+                // A row whose parent and tag-along item are both unlinked gets both flags, and
+                // the row's Reference reads it as a Component.
                 if (workingObj.Item.TagAlongItem != 0)
                 {
-                    workingItems.TryGetValue(workingObj.Item.TagAlongItem, out parentItem);
+                    rowsById.TryGetValue(workingObj.Item.TagAlongItem, out parentItem);
                     if (parentItem == null)
                     {
                         baseItem = objItem.GetBase(scope1, workingObj.Item.TagAlongItem, ItemUpdateMode);
                         if (baseItem != null && baseItem.HQID == 0)
                         {
                             //tag along, UNLK
-                            workingObj.REC.SetParam(3);
+                            workingObj.REC.SetParam((int)dorHQItemLink.Param.TagAlongItem);
                             workingObj.REC.Action = HQItemLinkAction.Ignore;
                             workingObj.REC.HQItemLookupCode = string.Empty;
                         }
@@ -274,7 +274,7 @@ namespace MELDADEX.Fashion.BO
                     else if (parentItem.REC.Action == HQItemLinkAction.Ignore)
                     {
                         //tag along, UNLK
-                        workingObj.REC.SetParam(3);
+                        workingObj.REC.SetParam((int)dorHQItemLink.Param.TagAlongItem);
                         workingObj.REC.Action = HQItemLinkAction.Ignore;
                     }
                 }
@@ -295,17 +295,17 @@ namespace MELDADEX.Fashion.BO
             dorItemHQLink[] items = doHQItemLink.SelectClass(scope1, query);
             if (items == null) { return null; }
 
-            StoreLinkCache sqlHelper1 = new StoreLinkCache(scope1, false);
-            sqlHelper1.PreloadLinks("Department");
-            sqlHelper1.PreloadLinks("Category");
+            StoreLinkCache linkCache = new StoreLinkCache(scope1, false);
+            linkCache.PreloadLinks("Department");
+            linkCache.PreloadLinks("Category");
             doHQItemLink objDal = DataAccess<doHQItemLink>();
             List<doaHQItemLink> retValue = new List<doaHQItemLink>();
             doaHQItemLink worksheetObject;
-            dorItemHQLink workingItem;
+            dorItemHQLink hqRecord;
             dorItemHQLink currentItem;
             //handles case that the same item exists on both worksheet and merchandise table
             //and the duplicate row has unique lookup code in HQ server
-            Dictionary<string, int> workingHQItems = new Dictionary<string, int>();
+            Dictionary<string, int> claimedCodes = new Dictionary<string, int>();
 
             int progress = 0;
             int percentageDone;
@@ -321,16 +321,16 @@ namespace MELDADEX.Fashion.BO
 
                 currentItem = items[i];
                 //search if item lookup code exists in current item table
-                workingItem = objDal.GetClass(scope2, currentItem.ItemLookupCode);
+                hqRecord = objDal.GetClass(scope2, currentItem.ItemLookupCode);
                 dorHQItemLink hqItem = new dorHQItemLink();
                 hqItem.ID = currentItem.ID;
                 hqItem.ItemLookupCode = currentItem.ItemLookupCode;
                 hqItem.HQItemLookupCode = currentItem.ItemLookupCode;
 
-                if (workingItem == null)
+                if (hqRecord == null)
                 {
                     //if item is not working with same HQ id and unique code
-                    if (!workingHQItems.ContainsKey(currentItem.ItemLookupCode) &&
+                    if (!claimedCodes.ContainsKey(currentItem.ItemLookupCode) &&
                         objDal.TestUniqueCode(scope2, currentItem.ItemLookupCode))
                     {
                         //add HQ item
@@ -343,22 +343,22 @@ namespace MELDADEX.Fashion.BO
                 }
                 else
                 {
-                    workingItem.DepartmentID = sqlHelper1.GetLinkedId("Department", workingItem.DepartmentID);
+                    hqRecord.DepartmentID = linkCache.GetLinkedId("Department", hqRecord.DepartmentID);
                     //resolve conflict
-                    workingItem.CategoryID = sqlHelper1.GetLinkedId("Category", workingItem.CategoryID);
+                    hqRecord.CategoryID = linkCache.GetLinkedId("Category", hqRecord.CategoryID);
                     //update HQ item
                     hqItem.Action = HQItemLinkAction.Link;
-                    hqItem.HQID = workingItem.ID;
+                    hqItem.HQID = hqRecord.ID;
                 }
 
                 worksheetObject = new doaHQItemLink(hqItem);
                 worksheetObject.Item = currentItem;
-                worksheetObject.ItemHQ = workingItem;
+                worksheetObject.ItemHQ = hqRecord;
                 retValue.Add(worksheetObject);
 
                 if (!string.IsNullOrEmpty(hqItem.HQItemLookupCode))
                 {
-                    workingHQItems[hqItem.HQItemLookupCode] = hqItem.ID;
+                    claimedCodes[hqItem.HQItemLookupCode] = hqItem.ID;
                 }
             }
 
@@ -399,7 +399,7 @@ namespace MELDADEX.Fashion.BO
             if (errorItems.Count > 0) { return errorItems.ToArray(); }
             if (worker.CancellationPending) { return null; }
             doItem objItem = DataAccess<doItem>();
-            int workingHQK;
+            int localId;
             int progress = 0;
             int percentageDone;
             doItemDynamic objDynamicItem = DataAccess<doItemDynamic>();
@@ -409,12 +409,12 @@ namespace MELDADEX.Fashion.BO
             doSupplierList objSupplierList = DataAccess<doSupplierList>();
 
             doWorksheet objWorksheet = DataAccess<doWorksheet>();
-            StoreLinkCache sqlHelper2 = new StoreLinkCache(scope1, true);
-            sqlHelper2.PreloadLinks("Department");
-            sqlHelper2.PreloadLinks("Category");
-            sqlHelper2.PreloadLinks("ItemTax");
-            sqlHelper2.PreloadLinks("Schedule");
-            List<int> workingIDK = new List<int>();
+            StoreLinkCache linkCache = new StoreLinkCache(scope1, true);
+            linkCache.PreloadLinks("Department");
+            linkCache.PreloadLinks("Category");
+            linkCache.PreloadLinks("ItemTax");
+            linkCache.PreloadLinks("Schedule");
+            List<int> addedItemIds = new List<int>();
 
             DateTime now = DateTime.Now;
             dorItemClass createClass;
@@ -441,13 +441,13 @@ namespace MELDADEX.Fashion.BO
                 }
 
                 item = worksheet[j];
-                workingHQK = item.ID;
-                int workingK = 0;
+                localId = item.ID;
+                int hqId = 0;
 
                 //new item
                 if (item.Action == HQItemLinkAction.Add)
                 {
-                    currentItem = objItem.Get(scope1, workingHQK, ItemUpdateMode);
+                    currentItem = objItem.Get(scope1, localId, ItemUpdateMode);
 
                     // The local item takes the worksheet's lookup code before it is cloned. The HQ
                     // copy still uses HQItemLookupCode below.
@@ -467,22 +467,22 @@ namespace MELDADEX.Fashion.BO
                     createItem.ItemLookupCode = item.HQItemLookupCode;
                     // Every foreign key is rewritten through the link cache built on the local
                     // scope. A key with no link comes back as 0.
-                    createItem.DepartmentID = sqlHelper2.GetLinkedId("Department", createItem.DepartmentID);
-                    createItem.CategoryID = sqlHelper2.GetLinkedId("Category", createItem.CategoryID);
-                    createItem.TaxID = sqlHelper2.GetLinkedId("ItemTax", createItem.TaxID);
-                    createItem.SupplierID = sqlHelper2.GetLinkedId("Supplier", createItem.SupplierID);
-                    createItem.MessageID = sqlHelper2.GetLinkedId("ItemMessage", createItem.MessageID);
-                    createItem.TagAlongItem = sqlHelper2.GetLinkedId("Item", createItem.TagAlongItem);
+                    createItem.DepartmentID = linkCache.GetLinkedId("Department", createItem.DepartmentID);
+                    createItem.CategoryID = linkCache.GetLinkedId("Category", createItem.CategoryID);
+                    createItem.TaxID = linkCache.GetLinkedId("ItemTax", createItem.TaxID);
+                    createItem.SupplierID = linkCache.GetLinkedId("Supplier", createItem.SupplierID);
+                    createItem.MessageID = linkCache.GetLinkedId("ItemMessage", createItem.MessageID);
+                    createItem.TagAlongItem = linkCache.GetLinkedId("Item", createItem.TagAlongItem);
                     // A tag-along or parent that has no HQ link becomes 0, and its quantity is
                     // cleared with it so no quantity is left pointing at nothing.
                     if (createItem.TagAlongItem == 0)
                     {
                         createItem.TagAlongQuantity = 0;
                     }
-                    createItem.ParentItem = sqlHelper2.GetLinkedId("Item", createItem.ParentItem);
+                    createItem.ParentItem = linkCache.GetLinkedId("Item", createItem.ParentItem);
                     if (createItem.ParentItem == 0) { createItem.ParentQuantity = 0; }
-                    createItem.SaleScheduleID = sqlHelper2.GetLinkedId("Schedule", createItem.SaleScheduleID);
-                    createItem.BlockSalesScheduleID = sqlHelper2.GetLinkedId("Schedule", createItem.BlockSalesScheduleID);
+                    createItem.SaleScheduleID = linkCache.GetLinkedId("Schedule", createItem.SaleScheduleID);
+                    createItem.BlockSalesScheduleID = linkCache.GetLinkedId("Schedule", createItem.BlockSalesScheduleID);
                     //set qty disc FK in dorItem to 0
                     if (createItem.QuantityDiscountID < 0)
                     {
@@ -490,15 +490,15 @@ namespace MELDADEX.Fashion.BO
                     }
                     else
                     {
-                        createItem.QuantityDiscountID = sqlHelper2.GetLinkedId("QuantityDiscount", createItem.QuantityDiscountID);
+                        createItem.QuantityDiscountID = linkCache.GetLinkedId("QuantityDiscount", createItem.QuantityDiscountID);
                     }
                     objItem.Insert(scope2, createItem, now, ItemUpdateMode);
-                    workingK = createItem.ID;
-                    workingIDK.Add(workingK);
+                    hqId = createItem.ID;
+                    addedItemIds.Add(hqId);
                     objDynamicItem.Create(scope2, createItem);
 
                     //import parent-child item link
-                    components = objHQ.SelectComponents(scope1, workingHQK);
+                    components = objHQ.SelectComponents(scope1, localId);
 
                     if (components != null)
                     {
@@ -511,14 +511,14 @@ namespace MELDADEX.Fashion.BO
                             if (createClass == null) { continue; }
                             compHQ = (dorItemClassComponentHQ)ObjectEncoder.Clone(comp);
                             compHQ.ID = 0;
-                            compHQ.ItemID = workingK;
+                            compHQ.ItemID = hqId;
                             compHQ.ItemClassID = createClass.ID;
                             objClassComponent.Insert(scope2, compHQ, now);
                         }
                     }
 
                     //import supplier list
-                    supplierListHQ = objHQ.SelectSuppliers(scope1, workingHQK);
+                    supplierListHQ = objHQ.SelectSuppliers(scope1, localId);
 
                     if (supplierListHQ != null)
                     {
@@ -530,7 +530,7 @@ namespace MELDADEX.Fashion.BO
                             if (supplierHQ == null) { continue; }
                             supHQ = (dorSupplierListHQ)ObjectEncoder.Clone(sup);
                             supHQ.ID = 0;
-                            supHQ.ItemID = workingK;
+                            supHQ.ItemID = hqId;
                             supHQ.SupplierID = supplierHQ.ID;
                             objSupplierList.Insert(scope2, supHQ);
                         }
@@ -538,19 +538,19 @@ namespace MELDADEX.Fashion.BO
                 }
                 else if (item.Action == HQItemLinkAction.Link)
                 {
-                    workingK = item.HQID;
+                    hqId = item.HQID;
                 }
 
                 // Both Add and Link rows record the local-to-HQ link in the local database. Ignore
-                // rows leave workingK at 0 and get no link.
-                if (workingK != 0)
+                // rows leave hqId at 0 and get no link.
+                if (hqId != 0)
                 {
-                    doHQItemLink.LinkToHQ(scope1, "Item", workingHQK, workingK);
+                    doHQItemLink.LinkToHQ(scope1, "Item", localId, hqId);
                 }
             }
             // Only items added in this run go on the import worksheet, never linked ones. Mode 2
             // skips the worksheet. Mode 0 gives status 2; any other mode gives status 1.
-            if (workingIDK.Count > 0 && mode != 2)
+            if (addedItemIds.Count > 0 && mode != 2)
             {
                 //create worksheet stuff
                 wksh = new dorWorksheet();
@@ -564,7 +564,7 @@ namespace MELDADEX.Fashion.BO
                 objWorksheet.CreateStore(scope2, wksh.ID, store);
 
                 //create worksheet entries for items
-                foreach (int itemId in workingIDK)
+                foreach (int itemId in addedItemIds)
                 {
                     // Entry rows use the same style number as the worksheet header above.
                     objWorksheet.CreateEntry250(scope2, wksh.ID, itemId);
@@ -606,16 +606,16 @@ namespace MELDADEX.Fashion.BO
             doItemClass objClass = DataAccess<doItemClass>();
             doMatrixAttributeDisplayOrder objDisplayOrder = DataAccess<doMatrixAttributeDisplayOrder>();
 
-            int workingHQK;
+            int localId;
             int progress = 0;
             int percentageDone;
             // Display orders are copied only when the local database has this table. The same flag
             // is passed to Insert as 1 or 0.
             bool classLink = MELDADEX.APP.DB.Helper.TableExists(scope1, "MatrixAttributeDisplayOrder");
-            StoreLinkCache sqlHelper2 = new StoreLinkCache(scope1, true);
-            sqlHelper2.PreloadLinks("Department");
-            sqlHelper2.PreloadLinks("Category");
-            sqlHelper2.PreloadLinks("ItemTax");
+            StoreLinkCache linkCache = new StoreLinkCache(scope1, true);
+            linkCache.PreloadLinks("Department");
+            linkCache.PreloadLinks("Category");
+            linkCache.PreloadLinks("ItemTax");
             dorItemClass createClass;
             dorMatrixAttributeDisplayOrder[] displayOrders;
             dorMatrixAttributeDisplayOrder displayOrder;
@@ -632,27 +632,27 @@ namespace MELDADEX.Fashion.BO
                 }
 
                 item = worksheet[j];
-                workingHQK = item.ID;
-                int workingK = 0;
+                localId = item.ID;
+                int hqId = 0;
                 if (item.Action == HQItemLinkAction.Add)
                 {
                     // The local class is cloned, and its HQ identifiers are cleared so Insert
                     // creates a new HQ row. Department, category, tax and supplier are mapped
                     // through the link cache.
-                    createClass = (dorItemClass)ObjectEncoder.Clone(objClass.Get(scope1, workingHQK));
+                    createClass = (dorItemClass)ObjectEncoder.Clone(objClass.Get(scope1, localId));
                     createClass.ID = 0;
                     createClass.HQID = 0;
                     createClass.ItemLookupCode = item.HQItemLookupCode;
-                    createClass.DepartmentID = sqlHelper2.GetLinkedId("Department", createClass.DepartmentID);
-                    createClass.CategoryID = sqlHelper2.GetLinkedId("Category", createClass.CategoryID);
-                    createClass.TaxID = sqlHelper2.GetLinkedId("ItemTax", createClass.TaxID);
-                    createClass.SupplierID = sqlHelper2.GetLinkedId("Supplier", createClass.SupplierID);
+                    createClass.DepartmentID = linkCache.GetLinkedId("Department", createClass.DepartmentID);
+                    createClass.CategoryID = linkCache.GetLinkedId("Category", createClass.CategoryID);
+                    createClass.TaxID = linkCache.GetLinkedId("ItemTax", createClass.TaxID);
+                    createClass.SupplierID = linkCache.GetLinkedId("Supplier", createClass.SupplierID);
                     objClass.Insert(scope2, createClass, classLink ? 1 : 0);
-                    workingK = createClass.ID;
+                    hqId = createClass.ID;
                     if (classLink)
                     {
                         //import matrix class link
-                        displayOrders = objDisplayOrder.Select(scope1, workingHQK);
+                        displayOrders = objDisplayOrder.Select(scope1, localId);
                         if (displayOrders != null)
                         {
                             foreach (dorMatrixAttributeDisplayOrder od in displayOrders)
@@ -660,7 +660,7 @@ namespace MELDADEX.Fashion.BO
                                 displayOrder = (dorMatrixAttributeDisplayOrder)ObjectEncoder.Clone(od);
                                 displayOrder.ID = 0;
                                 displayOrder.HQID = 0;
-                                displayOrder.ItemClassID = workingK;
+                                displayOrder.ItemClassID = hqId;
                                 objDisplayOrder.Insert(scope2, displayOrder);
                                 // Each copied display order is linked back to its local row, as
                                 // the class itself is below.
@@ -672,12 +672,12 @@ namespace MELDADEX.Fashion.BO
                 }
                 else if (item.Action == HQItemLinkAction.Link)
                 {
-                    workingK = item.HQID;
+                    hqId = item.HQID;
                 }
 
-                if (workingK != 0)
+                if (hqId != 0)
                 {
-                    doHQItemLink.LinkToHQ(scope1, "ItemClass", workingHQK, workingK);
+                    doHQItemLink.LinkToHQ(scope1, "ItemClass", localId, hqId);
                 }
             }
 
