@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Data.SqlClient;
 using System.ComponentModel;
 
@@ -19,7 +18,7 @@ namespace MELDADEX.Fashion.BO
     {
         public readonly ContextHelper CH;
         internal readonly Dictionary<string, int> LookupIndex;
-        internal readonly Dictionary<int, Object> ObjectCache;
+        internal readonly Dictionary<int, Object> ParentIndex;
 
         private bool _itemMode;
 
@@ -28,7 +27,7 @@ namespace MELDADEX.Fashion.BO
         {
             CH = new ContextHelper(Context);
             LookupIndex = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
-            ObjectCache = new Dictionary<int, object>();
+            ParentIndex = new Dictionary<int, object>();
         }
 
         public rrTable GetTable()
@@ -100,15 +99,15 @@ namespace MELDADEX.Fashion.BO
             // The caches are cleared with the list so no lookup points at rows from the previous
             // run.
             LookupIndex.Clear();
-            ObjectCache.Clear();
+            ParentIndex.Clear();
             base.List.Clear();
 
             this._itemMode = itemMode;
             if (list != null)
             {
-                foreach (var rec1 in list)
+                foreach (var doa in list)
                 {
-                    borHQItemLink item = new borHQItemLink(this, rec1);
+                    borHQItemLink item = new borHQItemLink(this, doa);
                     base.LoadItem(item);
                 }
             }
@@ -141,7 +140,7 @@ namespace MELDADEX.Fashion.BO
                     list.Add(_proxy.Pack(rec));
             }
 
-            dorHQItemLink[] rc = null;
+            dorHQItemLink[] rejected = null;
             if (list.Count > 0)
             {
                 datHQItemLink data = new datHQItemLink();
@@ -152,27 +151,27 @@ namespace MELDADEX.Fashion.BO
                 list.Sort(dorHQItemLink.CompareByRank);
                 data.Item = list.ToArray();
 
-                rc = (dorHQItemLink[]) base.BasePostAsync(worker, data, null, _connection);
+                rejected = (dorHQItemLink[]) base.BasePostAsync(worker, data, null, _connection);
                 if (worker.CancellationPending)
                     return -1; // cancel
             }
 
-            if (rc == null)
+            if (rejected == null)
             {
                 LookupIndex.Clear();
-                ObjectCache.Clear();
+                ParentIndex.Clear();
                 base.List.Clear();
                 return 0;
             }
-            foreach (dorHQItemLink rec in rc)
+            foreach (dorHQItemLink rec in rejected)
             {
                 // Returned rows not found in the list are still counted.
-                var rec1 = base.Get(rec.ID);
-                if (rec1 != null)
-                    rec1.MarkDuplicate();
+                var row = base.Get(rec.ID);
+                if (row != null)
+                    row.MarkDuplicate();
             }
 
-            return rc.Length;
+            return rejected.Length;
         }
 
         public bool ItemMode

@@ -1,12 +1,9 @@
 using System;
-using System.Data.SqlClient;
-using System.Collections;
 using System.Collections.Generic;
 using MELDADEX.APP.BO;
 using MELDADEX.APP.DB;
 using MELDADEX.APP.Core;
 using MELDADEX.APP.Core.Shared.Contracts;
-using Res = MELDADEX.APP.Common.ResAppBO_Inventory;
 using ResT = MELDADEX.APP.Common.ResAppText;
 using MELDADEX.RMS.Common;
 using MELDADEX.Fashion.DB;
@@ -16,13 +13,13 @@ namespace MELDADEX.Fashion.BO
 {
     public class borHQItemLink : borBase<dorHQItemLink>, IComparable<borHQItemLink>
     {
-        private boHQItemLinkWksh _itemLink;
+        private boHQItemLinkWksh _worksheet;
         private dorItemHQLink _item;
         /// <summary>
         /// Keeps the head-office item as loaded. _HQItem follows later link changes and may be
         /// cleared.
         /// </summary>
-        private dorItemHQLink __HQItem;
+        private dorItemHQLink _loadedHQItem;
         private dorItemHQLink _HQItem;
 
         internal borHQItemLink(boHQItemLinkWksh parent, doaHQItemLink doa)
@@ -31,32 +28,32 @@ namespace MELDADEX.Fashion.BO
             if (doa == null || doa.REC == null || doa.Item == null)
                 throw new ArgumentNullException("item");
 
-            _itemLink = parent;
+            _worksheet = parent;
 
             _item = doa.Item;
-            __HQItem = doa.ItemHQ;
+            _loadedHQItem = doa.ItemHQ;
             _HQItem = doa.ItemHQ;
 
             dorHQItemLink record = doa.REC;
 
             // Seeds the worksheet index so that later edits can detect codes already in use.
             if (!string.IsNullOrEmpty(record.HQItemLookupCode))
-                _itemLink.LookupIndex[record.HQItemLookupCode] = record.ID;
+                _worksheet.LookupIndex[record.HQItemLookupCode] = record.ID;
 
             // A null entry under the parent or tag-along ID marks that ID as having dependents.
             // SetLink checks this before scanning the worksheet.
             if (_item.ParentItem != 0)
-                _itemLink.ObjectCache[_item.ParentItem] = null;
+                _worksheet.ParentIndex[_item.ParentItem] = null;
 
             if (_item.TagAlongItem != 0)
-                _itemLink.ObjectCache[_item.TagAlongItem] = null;
+                _worksheet.ParentIndex[_item.TagAlongItem] = null;
 
             RecordInit(record);
         }
 
-        public dorItemHQLink HqItem { get { return __HQItem; } }
+        public dorItemHQLink HqItem { get { return _loadedHQItem; } }
 
-        internal boHQItemLinkWksh Worksheet { get { return _itemLink; } }
+        internal boHQItemLinkWksh Worksheet { get { return _worksheet; } }
 
         public override int ID { get { return this.REC.ID; } }
 
@@ -70,7 +67,7 @@ namespace MELDADEX.Fashion.BO
 
                 // A code already used elsewhere is still allowed if it matches this item's own
                 // original code, ignoring case.
-                if (_itemLink.IsDuplicateItemLookupCode(value) && value.ToLower() != _item.ItemLookupCode.ToLower())
+                if (_worksheet.IsDuplicateItemLookupCode(value) && value.ToLower() != _item.ItemLookupCode.ToLower())
                     throw new ValidationException(ResT.ValueDuplicate(rhItem.Field.ItemLookupCode));
 
                 // Clearing the code first makes the next assignment run in full when the new value
@@ -99,14 +96,14 @@ namespace MELDADEX.Fashion.BO
                 if (!string.IsNullOrEmpty(value))
                 {
                     int id;
-                    _itemLink.LookupIndex.TryGetValue(value, out id);
+                    _worksheet.LookupIndex.TryGetValue(value, out id);
 
                     // The index maps a code to a record ID. A different ID means another row
                     // already claims this code.
                     if (id != 0 && id != this.REC.ID)
                         throw new ValidationException(ResT.ValueDuplicate(rhItem.Field.ItemLookupCode));
 
-                    dorItemHQLink found = _itemLink.GetItemLinkByKey(value, _itemLink.ItemMode);
+                    dorItemHQLink found = _worksheet.GetItemLinkByKey(value, _worksheet.ItemMode);
 
                     // A failed lookup is reported as a duplicate, not as a missing item.
                     if (found == null)
@@ -134,13 +131,13 @@ namespace MELDADEX.Fashion.BO
 
                 // Compares the current action with the new one. Parent and tag-along items are
                 // updated only when the linked state changes, and they receive the new state.
-                bool isLinked = this.REC.Action != HQItemLinkAction.NewFromStore;
-                bool wasLinked = action != HQItemLinkAction.NewFromStore;
+                bool wasLinked = this.REC.Action != HQItemLinkAction.NewFromStore;
+                bool isLinked = action != HQItemLinkAction.NewFromStore;
 
                 // This runs before REC.Action changes, so while dependents are updated this record
                 // still shows its previous action.
-                if (isLinked != wasLinked)
-                    SetLink(wasLinked);
+                if (wasLinked != isLinked)
+                    SetLink(isLinked);
 
                 this._HQItem = hq;
 
@@ -150,14 +147,14 @@ namespace MELDADEX.Fashion.BO
                 // The old code is removed before the new one is added, so the index holds at most
                 // one code for each record.
                 if (!string.IsNullOrEmpty(this.REC.HQItemLookupCode))
-                    _itemLink.LookupIndex.Remove(this.REC.HQItemLookupCode);
+                    _worksheet.LookupIndex.Remove(this.REC.HQItemLookupCode);
 
                 this.REC.HQItemLookupCode = value;
                 // Any change clears the Duplicate flag. Only MarkDuplicate sets it again.
                 this.REC.SetParam((int)dorHQItemLink.Param.Duplicate, false);
 
                 if (!string.IsNullOrEmpty(this.REC.HQItemLookupCode))
-                    _itemLink.LookupIndex[this.REC.HQItemLookupCode] = this.REC.ID;
+                    _worksheet.LookupIndex[this.REC.HQItemLookupCode] = this.REC.ID;
 
                 RegisterChange(null);
             }
@@ -226,28 +223,28 @@ namespace MELDADEX.Fashion.BO
         public int HQDepartmentID { get { return _HQItem == null ? 0 : _HQItem.DepartmentID; } }
         public int HQCategoryID { get { return _HQItem == null ? 0 : _HQItem.CategoryID; } }
 
-        private void SetLink(bool _bLink)
+        private void SetLink(bool linked)
         {
             // Only records registered as a parent or tag-along walk the worksheet. The others
             // return at once.
-            if (!_itemLink.ObjectCache.ContainsKey(this.ID))
+            if (!_worksheet.ParentIndex.ContainsKey(this.ID))
                 return;
 
-            foreach (borHQItemLink item in _itemLink)
+            foreach (borHQItemLink item in _worksheet)
             {
                 if (item._item.ParentItem == this.REC.ID)
-                    item.SetLink((int)dorHQItemLink.Param.ParentItem, _bLink);
+                    item.SetLink((int)dorHQItemLink.Param.ParentItem, linked);
 
                 if (item._item.TagAlongItem == this.REC.ID)
-                    item.SetLink((int)dorHQItemLink.Param.TagAlongItem, _bLink);
+                    item.SetLink((int)dorHQItemLink.Param.TagAlongItem, linked);
             }
         }
 
-        private void SetLink(int param, bool _bLink)
+        private void SetLink(int param, bool linked)
         {
             // The flag is set while the parent or tag-along is unlinked and cleared when it is
             // linked.
-            this.REC.SetParam(param, !_bLink);
+            this.REC.SetParam(param, !linked);
 
             if (!string.IsNullOrEmpty(HQItemLookupCode) && Reference == HQItemLinkReference.None)
             {

@@ -64,8 +64,4 @@ namespace MELDADEX.APP.Common
             return string.Format("The value of {0} is already in use.", field);
         }
     }
-
-    public static class ResAppBO_Inventory
-    {
-    }
 }
