@@ -51,9 +51,9 @@ namespace MELDADEX.Fashion.BO
 
             // Get Item:
             if (param == "I")
-                doa.Item = doItem.Select(scope, qry, _tsku, true);
+                doa.Item = doItem.Select(scope, qry, ItemUpdateMode, true);
             else
-                doa.ItemBase = doItem.Select(scope, qry, _tsku);
+                doa.ItemBase = doItem.Select(scope, qry, ItemUpdateMode);
 
             return doa;
         }
@@ -80,10 +80,10 @@ namespace MELDADEX.Fashion.BO
                     int id = ParamEncoder.DecodeKey(key);
                     // Worksheets are created only when the key decodes to a positive value and the
                     // HQ flag is set. The decoded value becomes the worksheet status.
-                    if (id > 0 && _sync)
-                        this.SaveWorksheet(scope, doa, id);
+                    if (id > 0 && IsHQ)
+                        this.SaveWorksheets(scope, doa, id);
                     else
-                        this.SaveWorksheet(scope, doa);
+                        this.SaveItems(scope, doa);
                 }
                 scope.Commit();
             }
@@ -92,9 +92,9 @@ namespace MELDADEX.Fashion.BO
         }
 
         // Update Items:
-        void SaveWorksheet(SqlDatabaseScope scope, doaItemMatrix rec)
+        void SaveItems(SqlDatabaseScope scope, doaItemMatrix rec)
         {
-            // REC is checked here as well so both overloads skip the same input.
+            // REC is checked here as well so both save methods skip the same input.
             if (rec.Item == null || rec.REC == null) return;
 
             aoItem ao = new aoItem(Context);
@@ -105,33 +105,33 @@ namespace MELDADEX.Fashion.BO
         }
 
         // Create Worksheets:
-        void SaveWorksheet(SqlDatabaseScope scope, doaItemMatrix rec, int status)
+        void SaveWorksheets(SqlDatabaseScope scope, doaItemMatrix rec, int status)
         {
             // REC supplies the lookup code in the worksheet title, so nothing is saved without it.
             if (rec.Item == null || rec.REC == null) return;
 
-            List<dorItem> sl = new List<dorItem>();
-            List<dorItem> cl = new List<dorItem>();
-            List<dorItem> pl = new List<dorItem>();
-            List<dorItem> bl = new List<dorItem>();
-            List<dorItem> rl = new List<dorItem>();
-            List<dorItem> tl = new List<dorItem>();
-            List<dorItem> xl = new List<dorItem>();
-            aoItem item = new aoItem(Context);
-            foreach (dorItem rec1 in rec.Item)
+            List<dorItem> saleItems = new List<dorItem>();
+            List<dorItem> costItems = new List<dorItem>();
+            List<dorItem> priceItems = new List<dorItem>();
+            List<dorItem> priceLevelItems = new List<dorItem>();
+            List<dorItem> priceRangeItems = new List<dorItem>();
+            List<dorItem> reorderItems = new List<dorItem>();
+            List<dorItem> taxItems = new List<dorItem>();
+            aoItem ao = new aoItem(Context);
+            foreach (dorItem item in rec.Item)
             {
                 // Both dates must be set because the sale entry reads them with .Value. A flagged
                 // item missing either date gets no sale entry but is still updated.
-                if (rec1.GetParam(20) && rec1.SaleStartDate != null)
-                    if (rec1.SaleEndDate != null) sl.Add(rec1);
-                if (rec1.GetParam(16)) cl.Add(rec1);
-                if (rec1.GetParam(17)) pl.Add(rec1);
-                if (rec1.GetParam(18)) bl.Add(rec1);
-                if (rec1.GetParam(19)) rl.Add(rec1);
-                if (rec1.GetParam(22)) tl.Add(rec1);
-                if (rec1.GetParam(23)) xl.Add(rec1);
+                if (item.GetParam(20) && item.SaleStartDate != null)
+                    if (item.SaleEndDate != null) saleItems.Add(item);
+                if (item.GetParam(16)) costItems.Add(item);
+                if (item.GetParam(17)) priceItems.Add(item);
+                if (item.GetParam(18)) priceLevelItems.Add(item);
+                if (item.GetParam(19)) priceRangeItems.Add(item);
+                if (item.GetParam(22)) reorderItems.Add(item);
+                if (item.GetParam(23)) taxItems.Add(item);
                 // Every item is updated whether or not any flag is set.
-                item.Update(scope, rec1, false, false);
+                ao.Update(scope, item, false, false);
             }
 
             doWorksheet ds = DataAccess<doWorksheet>();
@@ -144,65 +144,65 @@ namespace MELDADEX.Fashion.BO
             wt.EffectiveDate = DateTime.Now;
             wt.Title = ResFashionText.Text("TXT_WORKSHEET") + " - " + rec.REC.ItemLookupCode;
             wt.FromDate = DateTime.Today;
-            if (sl.Count > 0)
+            if (saleItems.Count > 0)
             {
                 wt.Style = 301;
                 ds.Insert(scope, wt);
                 ds.CreateStore(scope, wt.ID, 0);
-                foreach (dorItem item1 in sl)
-                    ds.CreateEntry301(scope, wt.ID, item1.ID, item1.SalePrice, item1.SaleStartDate.Value, item1.SaleEndDate.Value);
+                foreach (dorItem item in saleItems)
+                    ds.CreateEntry301(scope, wt.ID, item.ID, item.SalePrice, item.SaleStartDate.Value, item.SaleEndDate.Value);
             }
-            if (cl.Count > 0)
+            if (costItems.Count > 0)
             {
                 wt.Style = 302;
                 ds.Insert(scope, wt);
                 ds.CreateStore(scope, wt.ID, 0);
-                foreach (dorItem item2 in cl)
-                    ds.CreateEntry302(scope, wt.ID, item2.ID, item2.Cost);
+                foreach (dorItem item in costItems)
+                    ds.CreateEntry302(scope, wt.ID, item.ID, item.Cost);
             }
-            if (pl.Count > 0)
+            if (priceItems.Count > 0)
             {
                 wt.Style = 304;
                 ds.Insert(scope, wt);
                 ds.CreateStore(scope, wt.ID, 0);
-                foreach (dorItem item3 in pl)
-                    ds.CreateEntry304(scope, wt.ID, item3.ID, item3.Price);
+                foreach (dorItem item in priceItems)
+                    ds.CreateEntry304(scope, wt.ID, item.ID, item.Price);
             }
-            if (bl.Count > 0)
+            if (priceLevelItems.Count > 0)
             {
                 wt.Style = 305;
                 ds.Insert(scope, wt);
                 ds.CreateStore(scope, wt.ID, 0);
-                foreach (dorItem item4 in bl)
-                    ds.CreateEntry305(scope, wt.ID, item4.ID, item4.PriceA, item4.PriceB, item4.PriceC);
+                foreach (dorItem item in priceLevelItems)
+                    ds.CreateEntry305(scope, wt.ID, item.ID, item.PriceA, item.PriceB, item.PriceC);
             }
-            if (rl.Count > 0)
+            if (priceRangeItems.Count > 0)
             {
                 wt.Style = 306;
                 ds.Insert(scope, wt);
                 ds.CreateStore(scope, wt.ID, 0);
-                foreach (dorItem item5 in rl)
-                    ds.CreateEntry306(scope, wt.ID, item5.ID, item5.PriceLowerBound, item5.PriceUpperBound);
+                foreach (dorItem item in priceRangeItems)
+                    ds.CreateEntry306(scope, wt.ID, item.ID, item.PriceLowerBound, item.PriceUpperBound);
             }
-            if (tl.Count > 0)
+            if (reorderItems.Count > 0)
             {
                 wt.Style = 308;
                 ds.Insert(scope, wt);
                 ds.CreateStore(scope, wt.ID, 0);
-                foreach (dorItem item6 in tl)
-                    ds.CreateEntry308(scope, wt.ID, item6.ID, item6.ReorderPoint, item6.RestockLevel);
+                foreach (dorItem item in reorderItems)
+                    ds.CreateEntry308(scope, wt.ID, item.ID, item.ReorderPoint, item.RestockLevel);
             }
-            if (xl.Count > 0)
+            if (taxItems.Count > 0)
             {
                 wt.Style = 320;
                 ds.Insert(scope, wt);
                 ds.CreateStore(scope, wt.ID, 0);
-                foreach (dorItem item7 in xl)
-                    ds.CreateEntry320(scope, wt.ID, item7.ID, item7.TaxID);
+                foreach (dorItem item in taxItems)
+                    ds.CreateEntry320(scope, wt.ID, item.ID, item.TaxID);
             }
         }
 
-        int _tsku
+        int ItemUpdateMode
         {
             get
             {
@@ -211,7 +211,7 @@ namespace MELDADEX.Fashion.BO
                    0 : 1;
             }
         }
-        bool _sync
+        bool IsHQ
         {
             get
             {

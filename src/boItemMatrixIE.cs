@@ -75,15 +75,15 @@ namespace MELDADEX.Fashion.BO
             return new boaItemMatrixIE(this, doa);
         }
 
-        internal bool SyncMatrix(boaItemMatrixIE adoa)
+        internal bool SyncMatrix(boaItemMatrixIE matrix)
         {
             // Reloads into the existing wrapper rather than creating a new one. Returns false and
             // leaves the wrapper untouched when the record no longer exists.
-            doaItemMatrix doa = (doaItemMatrix)GetRecord(ParamEncoder.EncodeKey(adoa.ID), CACHE_ITEMMATRIXIE);
+            doaItemMatrix doa = (doaItemMatrix)GetRecord(ParamEncoder.EncodeKey(matrix.ID), CACHE_ITEMMATRIXIE);
             if (doa == null || doa.REC == null)
                 return false;
 
-            adoa.LoadRecord(doa);
+            matrix.LoadRecord(doa);
             return true;
         }
 

@@ -10,8 +10,6 @@ using System.Collections.Generic;
 
 namespace MELDADEX.Fashion.BO
 {
-    using boaFM = boaItemMatrixIE;
-
     /// <summary>
     /// Variant rows of one matrix, each pairing an item with its class component.
     /// </summary>
@@ -19,7 +17,7 @@ namespace MELDADEX.Fashion.BO
     {
         #region Fields -----------------------------------------------------------
 
-        private readonly boaFM _parent;
+        private readonly boaItemMatrixIE _parent;
 
         #endregion
 
@@ -57,7 +55,7 @@ namespace MELDADEX.Fashion.BO
 
         #region Properties -------------------------------------------------------
 
-        public boaFM Matrix
+        public boaItemMatrixIE Matrix
         {
             get { return _parent; }
         }

@@ -184,7 +184,7 @@ namespace MELDADEX.Fashion.BO
 
         #endregion
 
-        #region Abstract Impelementation
+        #region Abstract Implementation
 
         protected override xRecordBuildMode xRecordMode
         {
@@ -201,20 +201,20 @@ namespace MELDADEX.Fashion.BO
         /// </summary>
         internal bool ApplyChangeFlags()
         {
-            int o = 0;
+            int flags = 0;
             if (xREC != null && REC.RecState != DataRecState.New)
             {
                 if (REC.Cost != xREC.Cost)
-                    o = BitEncoder.Set(o, 1, true);
+                    flags = BitEncoder.Set(flags, 1, true);
                 if (REC.Price != xREC.Price)
-                    o = BitEncoder.Set(o, 2, true);
+                    flags = BitEncoder.Set(flags, 2, true);
                 if (REC.PriceA != xREC.PriceA
                     || REC.PriceB != xREC.PriceB
                     || REC.PriceC != xREC.PriceC)
-                    o = BitEncoder.Set(o, 3, true);
+                    flags = BitEncoder.Set(flags, 3, true);
                 if (REC.PriceLowerBound != xREC.PriceLowerBound
                     || REC.PriceUpperBound != xREC.PriceUpperBound)
-                    o = BitEncoder.Set(o, 4, true);
+                    flags = BitEncoder.Set(flags, 4, true);
 
                 bool saleChanged = REC.SalePrice != xREC.SalePrice
                     || REC.SaleStartDate != xREC.SaleStartDate
@@ -222,24 +222,24 @@ namespace MELDADEX.Fashion.BO
                 // The sale flag is set only when both sale dates are present. A sale change that
                 // leaves a date empty clears it and does not count in the return value.
                 if (saleChanged)
-                    o = BitEncoder.Set(o, 5, REC.SaleStartDate.HasValue && REC.SaleEndDate.HasValue);
+                    flags = BitEncoder.Set(flags, 5, REC.SaleStartDate.HasValue && REC.SaleEndDate.HasValue);
 
                 if (REC.ReorderPoint != xREC.ReorderPoint || REC.RestockLevel != xREC.RestockLevel)
-                    o = BitEncoder.Set(o, 7, true);
+                    flags = BitEncoder.Set(flags, 7, true);
                 if (REC.TaxID != xREC.TaxID)
-                    o = BitEncoder.Set(o, 8, true);
+                    flags = BitEncoder.Set(flags, 8, true);
             }
             // All flags are written every time, so flags from an earlier call are cleared. Bit n
             // maps to parameter 15 + n. Bit 6 and parameter 21 are never set.
-            REC.SetParam(16, BitEncoder.Get(o, 1));
-            REC.SetParam(17, BitEncoder.Get(o, 2));
-            REC.SetParam(18, BitEncoder.Get(o, 3));
-            REC.SetParam(19, BitEncoder.Get(o, 4));
-            REC.SetParam(20, BitEncoder.Get(o, 5));
-            REC.SetParam(22, BitEncoder.Get(o, 7));
-            REC.SetParam(23, BitEncoder.Get(o, 8));
+            REC.SetParam(16, BitEncoder.Get(flags, 1));
+            REC.SetParam(17, BitEncoder.Get(flags, 2));
+            REC.SetParam(18, BitEncoder.Get(flags, 3));
+            REC.SetParam(19, BitEncoder.Get(flags, 4));
+            REC.SetParam(20, BitEncoder.Get(flags, 5));
+            REC.SetParam(22, BitEncoder.Get(flags, 7));
+            REC.SetParam(23, BitEncoder.Get(flags, 8));
 
-            return o != 0;
+            return flags != 0;
         }
 
         #endregion
