@@ -32,41 +32,41 @@ namespace MELDADEX.Fashion.BO
             if(rec == null)
                 throw new System.ArgumentNullException("record");
 
-            dorICWItemBase dorICWItemBase = (dorICWItemBase)rec;
+            dorICWItemBase item = (dorICWItemBase)rec;
 
-            using (SqlDatabaseScope sqlDatabaseScope = BeginTran())
+            using (SqlDatabaseScope scope = BeginTran())
             {
                 if(string.IsNullOrEmpty(key))
                     // Update.
-                    Update(sqlDatabaseScope, dorICWItemBase);
+                    Update(scope, item);
                 else
                     // Delete.
-                    Delete(sqlDatabaseScope, dorICWItemBase);
+                    Delete(scope, item);
 
-                sqlDatabaseScope.Commit();
+                scope.Commit();
             }
 
-            dorICWItemBase.AcceptChanges();
-            return dorICWItemBase;
+            item.AcceptChanges();
+            return item;
         }
 
         #endregion
 
-        private void Update(SqlDatabaseScope sqlDatabaseScope, dorICWItemBase dorICWItemBase)
+        private void Update(SqlDatabaseScope scope, dorICWItemBase item)
         {
-            DataAccess<doICWItem>().Update(sqlDatabaseScope, dorICWItemBase);
+            DataAccess<doICWItem>().Update(scope, item);
         }
 
-        private void Delete(SqlDatabaseScope sqlDatabaseScope, dorICWItemBase dorICWItemBase)
+        private void Delete(SqlDatabaseScope scope, dorICWItemBase item)
         {
-            DataAccess<doICWItem>().Delete(sqlDatabaseScope, dorICWItemBase);
+            DataAccess<doICWItem>().Delete(scope, item);
 
             // The class delete runs only when ItemClassID is non-zero, in the same transaction as
             // the item delete.
-            if(dorICWItemBase.ItemClassID == 0)
+            if(item.ItemClassID == 0)
                 return;
 
-            DataAccess<doICWItem>().DeleteClass(sqlDatabaseScope, dorICWItemBase);
+            DataAccess<doICWItem>().DeleteClass(scope, item);
         }
     }
 }

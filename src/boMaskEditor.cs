@@ -55,9 +55,9 @@ namespace MELDADEX.Fashion.BO
             if(tokens != null)
                 tokenList.AddRange(tokens);
 
-            // SortMask must set the prefix and entries before ReformatMask builds the text from
+            // ParseMask must set the prefix and entries before ReformatMask builds the text from
             // them.
-            SortMask(mask, tokens);
+            ParseMask(mask, tokens);
             ReformatMask();
         }
 
@@ -294,7 +294,7 @@ namespace MELDADEX.Fashion.BO
         /// For example, "AB%K{3}-%M  " with tokens K and M gives prefix "AB", then K with length 3
         /// and suffix "-", then M with an empty suffix and 2 spaces.
         /// </summary>
-        private void SortMask(string mask, rrMaskTokenBase[] rmask)
+        private void ParseMask(string mask, rrMaskTokenBase[] tokens)
         {
             entries.Clear();
             prefix = string.Empty;
@@ -305,23 +305,23 @@ namespace MELDADEX.Fashion.BO
             // Split tokens by '%'.
             // First is prefix, others are '%' + token + '{'len'}' + any trailing padding spaces
 
-            var toks = mask.Split(new char[] { TokenSeparator });
+            var parts = mask.Split(new char[] { TokenSeparator });
 
-            if(toks == null || toks.Length < 1)
+            if(parts == null || parts.Length < 1)
                 return;
 
-            var tokWsp = new List<rrMaskEntry>();
+            var parsed = new List<rrMaskEntry>();
             
-            prefix = toks[0]; // The prefix.
+            prefix = parts[0]; // The prefix.
 
-            for(int i = 1; i < toks.Length; i++)
+            for(int i = 1; i < parts.Length; i++)
             {
-                string next = toks[i];
+                string next = parts[i];
                 rrMaskTokenBase found = null;
 
                 // The longest token marker shall be applied.
                 // e.g. if there are "E" and "ED" markers, "ED" shall be selected.
-                foreach(rrMaskTokenBase token in rmask ?? new rrMaskTokenBase[0])
+                foreach(rrMaskTokenBase token in tokens ?? new rrMaskTokenBase[0])
                     if(next.StartsWith(token.Mask))
                         if(found == null)
                             found = token;
@@ -334,9 +334,9 @@ namespace MELDADEX.Fashion.BO
                 // entry yet.
                 if(found == null)
                 {
-                    if(tokWsp.Count > 0)
+                    if(parsed.Count > 0)
                     {
-                        rrMaskEntry last = tokWsp[tokWsp.Count - 1];
+                        rrMaskEntry last = parsed[parsed.Count - 1];
                         last.Suffix = last.Suffix + TokenSeparator + next;
                     }
                     else
@@ -345,48 +345,48 @@ namespace MELDADEX.Fashion.BO
                     continue;
                 }
 
-                var bor = new rrMaskEntry(found);
-                string len = next.Substring(found.Mask.Length);
+                var entry = new rrMaskEntry(found);
+                string rest = next.Substring(found.Mask.Length);
 
                 // Parse the trailing length.
-                if(len.StartsWith(OpenBrace.ToString()))
+                if(rest.StartsWith(OpenBrace.ToString()))
                 {
-                    int close = len.IndexOf(CloseBrace.ToString());
+                    int close = rest.IndexOf(CloseBrace.ToString());
 
                     if(close > 0)
                     {
                         byte size;
 
-                        if(byte.TryParse(len.Substring(1, close - 1), out size))
+                        if(byte.TryParse(rest.Substring(1, close - 1), out size))
                         {
-                            bor.Length = size;
-                            len = len.Substring(close + 1);
+                            entry.Length = size;
+                            rest = rest.Substring(close + 1);
                         }
                     }
                 }
 
-                bor.Suffix = len;
-                tokWsp.Add(bor);
+                entry.Suffix = rest;
+                parsed.Add(entry);
             }
 
             // Turn trailing spaces of each suffix into a space count.
-            foreach(rrMaskEntry wsp in tokWsp)
+            foreach(rrMaskEntry entry in parsed)
             {
                 // Only trailing spaces are counted. Spaces inside the suffix remain part of it.
-                while(wsp.Suffix.EndsWith(Space.ToString()))
+                while(entry.Suffix.EndsWith(Space.ToString()))
                 {
-                    wsp.Spaces += 1;
-                    wsp.Suffix = wsp.Suffix.Remove(wsp.Suffix.Length - 1);
+                    entry.Spaces += 1;
+                    entry.Suffix = entry.Suffix.Remove(entry.Suffix.Length - 1);
                 }
             }
 
-            // Put at least one one space after the last item in text mask
-            if(!isCode && tokWsp.Count > 0 && tokWsp[tokWsp.Count - 1].Spaces == 0)
-                tokWsp[tokWsp.Count - 1].Spaces = 1;
+            // Put at least one space after the last item in text mask
+            if(!isCode && parsed.Count > 0 && parsed[parsed.Count - 1].Spaces == 0)
+                parsed[parsed.Count - 1].Spaces = 1;
 
-            foreach(rrMaskEntry wsp in tokWsp)
+            foreach(rrMaskEntry entry in parsed)
             {
-                entries.Add(new borMaskEditor(this, wsp));
+                entries.Add(new borMaskEditor(this, entry));
             }
         }
 
